@@ -84,10 +84,10 @@ internal static unsafe partial class Utilities
 
     /// <summary>
     /// The color name is passed as a raw native pointer; the native bool result is marshalled as a
-    /// four-byte Win32 BOOL, not a single byte.
+    /// single byte, not a four-byte Win32 BOOL.
     /// </summary>
     [LibraryImport(__DllName, EntryPoint = "set_logger_color")]
-    [return: MarshalAs(UnmanagedType.Bool)]
+    [return: MarshalAs(UnmanagedType.U1)]
     internal static partial bool set_logger_color(nint colorName);
 
     /// <summary>

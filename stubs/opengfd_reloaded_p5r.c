@@ -39,11 +39,11 @@ KEEP(set_get_config_directory, get_config_directory)
 KEEP(set_free_csharp_string, free_csharp_string)
 void set_find_pattern(void *callback) { find_pattern = callback; }
 
-int32_t set_logger_color(const char *name)
+bool set_logger_color(const char *name)
 {
-    if (strlen(name) != 7 || name[0] != '#' || strspn(name + 1, "0123456789abcdefABCDEF") != 6) return 0;
+    if (strlen(name) != 7 || name[0] != '#' || strspn(name + 1, "0123456789abcdefABCDEF") != 6) return false;
     logger_color = (int32_t)(0xFF000000u | strtoul(name + 1, NULL, 16));
-    return 1;
+    return true;
 }
 
 void init_set_steam_check(void)
