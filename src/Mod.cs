@@ -5,9 +5,9 @@ using Reloaded.Hooks.Definitions;
 using Reloaded.Memory.Sigscan;
 using Reloaded.Memory.SigScan.ReloadedII.Interfaces;
 using Reloaded.Mod.Interfaces;
-using static p5rpc.opengfd.ReloadedFFI.Hooks.Hooks_6FD42E5D4DA8C080;
-using static p5rpc.opengfd.ReloadedFFI.Hooks.Hooks_7DAEF593B8EA06B;
-using static p5rpc.opengfd.ReloadedFFI.Hooks.Hooks_B7FDED6DC0A7CFE0;
+using static p5rpc.opengfd.ReloadedFFI.Hooks.InputHooks;
+using static p5rpc.opengfd.ReloadedFFI.Hooks.GfdGlobalHooks;
+using static p5rpc.opengfd.ReloadedFFI.Hooks.SteamHooks;
 using static p5rpc.opengfd.ReloadedFFI.Utilities;
 
 namespace p5rpc.opengfd;

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace p5rpc.opengfd.ReloadedFFI.Hooks;
 
-internal static unsafe partial class Hooks_6FD42E5D4DA8C080
+internal static unsafe partial class InputHooks
 {
 
     /// <summary>

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 namespace p5rpc.opengfd.ReloadedFFI.Hooks;
 
-internal static unsafe partial class Hooks_7DAEF593B8EA06B
+internal static unsafe partial class GfdGlobalHooks
 {
 
     /// <summary>

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 namespace p5rpc.opengfd.ReloadedFFI.Hooks;
 
-internal static unsafe partial class Hooks_B7FDED6DC0A7CFE0
+internal static unsafe partial class SteamHooks
 {
 
     private const string __DllName = "opengfd_reloaded_p5r";
