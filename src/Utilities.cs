@@ -73,14 +73,14 @@ internal static unsafe partial class Utilities
     /// This is only meant to be called internally by Reloaded.
     /// </summary>
     [LibraryImport(__DllName, EntryPoint = "set_reloaded_logger")]
-    internal static partial nuint set_reloaded_logger(delegate* unmanaged[Stdcall]<nint, nint, int, int, byte, void> offset);
+    internal static partial nuint set_reloaded_logger(delegate* unmanaged[Stdcall]<nint, nint, int, int, byte, void> cb);
 
     /// <summary>
     /// Enables you to set a global logger that'll log to the Reloaded-II console.
     /// This is only meant to be called internally by Reloaded.
     /// </summary>
     [LibraryImport(__DllName, EntryPoint = "set_reloaded_logger_newline")]
-    internal static partial nuint set_reloaded_logger_newline(delegate* unmanaged[Stdcall]<nint, nint, int, int, byte, void> offset);
+    internal static partial nuint set_reloaded_logger_newline(delegate* unmanaged[Stdcall]<nint, nint, int, int, byte, void> cb);
 
     /// <summary>
     /// The color name is passed as a raw native pointer; the native bool result is marshalled as a
@@ -114,25 +114,25 @@ internal static unsafe partial class Utilities
     /// it.
     /// </summary>
     [LibraryImport(__DllName, EntryPoint = "set_get_directory_for_mod")]
-    internal static partial nuint set_get_directory_for_mod(delegate* unmanaged[Stdcall]<nint> offset);
+    internal static partial nuint set_get_directory_for_mod(delegate* unmanaged[Stdcall]<nint> cb);
 
     /// <summary>
     /// Same contract as the mod directory callback, but for the config directory.
     /// </summary>
     [LibraryImport(__DllName, EntryPoint = "set_get_config_directory")]
-    internal static partial nuint set_get_config_directory(delegate* unmanaged[Stdcall]<nint> offset);
+    internal static partial nuint set_get_config_directory(delegate* unmanaged[Stdcall]<nint> cb);
 
     /// <summary>
     /// Registers the callback the native side uses to release strings handed over by the directory
     /// callbacks, so each returned pointer should be released through it exactly once.
     /// </summary>
     [LibraryImport(__DllName, EntryPoint = "set_free_csharp_string")]
-    internal static partial nuint set_free_csharp_string(delegate* unmanaged[Stdcall]<nint, void> offset);
+    internal static partial nuint set_free_csharp_string(delegate* unmanaged[Stdcall]<nint, void> cb);
 
     /// <summary>
     /// Registers a pattern scan callback taking two pointers and an int and returning an address;
     /// unlike the other setters it returns nothing.
     /// </summary>
     [LibraryImport(__DllName, EntryPoint = "set_find_pattern")]
-    internal static partial void set_find_pattern(delegate* unmanaged[Stdcall]<nint, nint, int, nint> offset);
+    internal static partial void set_find_pattern(delegate* unmanaged[Stdcall]<nint, nint, int, nint> cb);
 }
